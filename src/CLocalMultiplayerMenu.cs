@@ -1,0 +1,85 @@
+using Engine;
+using Engine.Gui;
+using Engine.Input;
+
+namespace Basket
+{
+    /// <summary>
+    /// Local two-player mode menu, reached from the lobby.
+    /// </summary>
+    public class CLocalMultiplayerMenu : CMenu
+    {
+        #region Construction
+
+        public CLocalMultiplayerMenu( CLayerParams param )
+            : base( param )
+        {
+        }
+
+        #endregion
+
+        #region CLayer Overrides
+
+        protected override void OnOpen( object param )
+        {
+            RegisterFocusCallback( "Classic", OnClassicFocus );
+            RegisterFocusCallback( "Challenge", OnChallengeFocus );
+            RegisterFocusCallback( "Arcade", OnArcadeFocus );
+
+            HideWindow( "ClassicHelp", true );
+            HideWindow( "ChallengeHelp", true );
+            HideWindow( "ArcadeHelp", true );
+            HideWindow( "FullVersion", true );
+            // In the demo both Challenge and Arcade are disabled, so their focus callbacks show
+            // the full-version notice.
+            EnableButton( "Challenge", !CPlatform.IsDemoVersion );
+            EnableButton( "Arcade", !CPlatform.IsDemoVersion );
+            base.OnOpen( null );
+        }
+
+        protected override void OnClose( bool closingAllLayers )
+        {
+            // Clears callbacks by spinner registration although focus callbacks were registered in
+            // OnOpen.
+            RegisterSpinnerCallback( "Classic", null );
+            RegisterSpinnerCallback( "Challenge", null );
+            RegisterSpinnerCallback( "Arcade", null );
+            base.OnClose( closingAllLayers );
+        }
+
+        protected override void OnCancel( Engine.Input.TAction action, Engine.Input.EControllerId controllerId )
+        {
+            // Deactivate Player2
+            if( Engine.Input.API.ControllerManager.ActiveControllersCount > 1 ){
+                IController P2 = Engine.Input.API.ControllerManager.GetActiveController( 1 );
+                if( P2 != null ){
+                    Engine.Input.API.ControllerManager.EnableController( P2.Id, false );
+                }
+            }
+            base.OnCancel( action, controllerId );
+        }
+
+        #endregion
+
+        #region Focus Callback Methods
+
+        private void OnClassicFocus( bool gain )
+        {
+            HideWindow( "ClassicHelp", !gain );
+        }
+
+        private void OnChallengeFocus( bool gain )
+        {
+            HideWindow( "ChallengeHelp", !gain );
+            HideWindow( "FullVersion", !gain || !CPlatform.IsDemoVersion );
+        }
+
+        private void OnArcadeFocus( bool gain )
+        {
+            HideWindow( "ArcadeHelp", !gain );
+            HideWindow( "FullVersion", !gain || !CPlatform.IsDemoVersion );
+        }
+        #endregion
+
+    }
+}
