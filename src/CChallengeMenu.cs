@@ -1,4 +1,5 @@
 using Engine.Gui;
+using API = Engine.Gui.API;
 
 namespace Basket
 {

@@ -1,5 +1,6 @@
 using Engine;
 using Engine.Gui;
+using API = Engine.Gui.API;
 
 
 namespace Basket

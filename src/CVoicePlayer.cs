@@ -1,5 +1,6 @@
 using Engine.Audio;
 using Engine.Games.Sports;
+using API = Engine.Audio.API;
 
 namespace Basket
 {
