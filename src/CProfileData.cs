@@ -66,8 +66,8 @@ namespace Basket
             if ( writer != null )
             {
                 writer.Write( ChallengeModeStage );
-                // When no results exist, no count is written, yet LoadData always reads one; a
-                // profile saved in that state can't be read back in the same layout.
+                // LoadData always reads a count, so a count of zero is written when no results
+                // exist.
                 if ( mChallengeResults != null )
                 {
                     int count = mChallengeResults.Length;
@@ -78,6 +78,10 @@ namespace Basket
                         // Time left is stored as whole milliseconds.
                         writer.Write( mChallengeResults[i].mTimeLeft.Milliseconds );
                     }
+                }
+                else
+                {
+                    writer.Write( 0 );
                 }
             }
         }
