@@ -70,7 +70,7 @@ namespace Basket.Tests
                 Assert.Contains( "close ChallengeGameMode\n", output );
                 Assert.Contains( "LoadingScreen.Description = Challenge stage 2: score 33 points in 45 seconds.\n", output );
                 Assert.Contains( "PlayerDisplay.TargetDigits = 33\n", output );
-                Assert.DoesNotContain( "open SinglePlayerMenu", output );
+                Assert.Matches( "close SinglePlayerMenu\nopen ChallengeGameMode\n", output );
             }
         }
 
