@@ -427,7 +427,7 @@ namespace Engine.Games.Sports
 
         protected internal virtual void OnPeriodTimerUpdate( TTime periodTimer )
         {
-            foreach ( CPlayer player in Players )
+            foreach ( CPlayer player in Players.Where( p => p.IsPlaying ) )
             {
                 player.OnPeriodTimerUpdate( periodTimer );
             }
