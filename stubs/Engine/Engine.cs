@@ -176,8 +176,6 @@ namespace Engine
         public static TVector3 operator -( TVector3 value ) { return new TVector3( -value.X, -value.Y, -value.Z ); }
 
         public static TVector3 operator *( TVector3 vector, float scale ) { return new TVector3( vector.X * scale, vector.Y * scale, vector.Z * scale ); }
-
-        public override string ToString() { return string.Format( System.Globalization.CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##})", X, Y, Z ); }
     }
 
     /// <summary>An angle in radians.</summary>

@@ -489,14 +489,6 @@ namespace Engine.Gui.API
             }
         }
 
-        internal static void CloseAll()
-        {
-            foreach ( CLayer layer in mOpen.ToList() )
-            {
-                Close( layer, true );
-            }
-        }
-
         private static void Close( CLayer layer, bool closingAllLayers )
         {
             if ( layer != null && layer.IsOpen )
