@@ -76,11 +76,7 @@ namespace Engine.Games
             else if ( input.Is( Keys.Y, Buttons.Y ) ) { OnYButtonPressed( action, input.Controller ); }
             else if ( input.Is( Keys.Up, Buttons.DPadUp ) && mFirstRow > 0 ) { mFirstRow--; Refresh(); }
             else if ( input.Is( Keys.Down, Buttons.DPadDown ) && mFirstRow + rows < count ) { mFirstRow++; Refresh(); }
-            else if ( input.Is( Keys.Escape, Buttons.B ) )
-            {
-                CloseThisLayer();
-                Engine.Gui.API.LayerManager.OpenLayer( (string)Params.Data.Attribute( "Parent" ), null );
-            }
+            else if ( input.Is( Keys.Escape, Buttons.B ) ) { BackToParent(); }
         }
 
         private IEnumerable<CLabel> RowLabels { get { return Windows.OfType<CLabel>().Where( l => l.Name.StartsWith( "Row" ) ); } }

@@ -199,6 +199,13 @@ namespace Engine.Gui
             Engine.Gui.API.LayerManager.CloseLayer( this );
         }
 
+        /// <summary>Closes this layer and opens its parent menu from data, if it names one.</summary>
+        internal void BackToParent()
+        {
+            CloseThisLayer();
+            Engine.Gui.API.LayerManager.OpenLayer( (string)Params.Data.Attribute( "Parent" ), null );
+        }
+
         /// <summary>Fires the action groups on matching input from any active controller.</summary>
         internal virtual void HandleInput( TInput input )
         {
@@ -278,12 +285,7 @@ namespace Engine.Gui
 
         protected virtual void OnCancel( TAction action, EControllerId controllerId )
         {
-            CloseThisLayer();
-            string parent = (string)Params.Data.Attribute( "Parent" );
-            if ( parent != null )
-            {
-                Engine.Gui.API.LayerManager.OpenLayer( parent, null );
-            }
+            BackToParent();
         }
 
         internal override void HandleInput( TInput input )
