@@ -84,11 +84,10 @@ namespace Basket
             }
             TAction.EDescriptor gamePad = TAction.EDescriptor.GamePad;
             TAction.EDescriptor gamePadReleased = TAction.EDescriptor.GamePadReleased;
-            TAction.EDescriptor gamePadMoved = TAction.EDescriptor.GamePadMoved;
             group.AddAction( new TAction( gamePad, Microsoft.Xna.Framework.Input.Buttons.A, OnBeginShot ) );
             group.AddAction( new TAction( gamePadReleased, Microsoft.Xna.Framework.Input.Buttons.A, OnEndShot ) );
             group.AddAction( new TAction( gamePad, Microsoft.Xna.Framework.Input.Buttons.Start, OnPause ) );
-            group.AddAction( new TAction( gamePadMoved, Microsoft.Xna.Framework.Input.Buttons.A, OnPause ) );
+            group.AddAction( new TAction( gamePad, Microsoft.Xna.Framework.Input.Buttons.Y, OnChangeCamera ) );
             return group;
         }
 

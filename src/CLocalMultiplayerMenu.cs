@@ -39,11 +39,9 @@ namespace Basket
 
         protected override void OnClose( bool closingAllLayers )
         {
-            // Clears callbacks by spinner registration although focus callbacks were registered in
-            // OnOpen.
-            RegisterSpinnerCallback( "Classic", null );
-            RegisterSpinnerCallback( "Challenge", null );
-            RegisterSpinnerCallback( "Arcade", null );
+            RegisterFocusCallback( "Classic", null );
+            RegisterFocusCallback( "Challenge", null );
+            RegisterFocusCallback( "Arcade", null );
             base.OnClose( closingAllLayers );
         }
 

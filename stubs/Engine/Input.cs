@@ -49,7 +49,6 @@ namespace Engine.Input
             MouseClicked,
             GamePad,
             GamePadReleased,
-            GamePadMoved,
         }
 
         public enum EMouseButton
@@ -78,7 +77,6 @@ namespace Engine.Input
 
         internal bool Matches( TInput input )
         {
-            // Only presses and releases are typed at the console; a stick never moves.
             return Descriptor == input.Descriptor && Key == input.Key && Button == input.Button;
         }
     }

@@ -143,7 +143,7 @@ namespace Basket.Tests
         }
 
         [Fact]
-        public void TheCameraZoomsOnTheBallGlidesToTheNextRackAndTabSwitchesCameras()
+        public void TheCameraZoomsOnTheBallGlidesToTheNextRackAndTabOrPadYSwitchesCameras()
         {
             using ( GameSession game = new GameSession() )
             {
@@ -165,6 +165,7 @@ namespace Basket.Tests
 
                 Assert.Equal( "camera Main off\ncamera Side on\n", game.Send( "Tab" ) );
                 Assert.Equal( "camera Side off\ncamera Main on\n", game.Send( "Tab" ) );
+                Assert.Equal( "camera Main off\ncamera Side on\n", game.Send( "pad 1 Y" ) );
             }
         }
 
