@@ -40,8 +40,8 @@ namespace Basket
 
                     IController controller = Engine.Input.API.ControllerManager.GetActiveController(0);
                     // The crash screen takes input from the first active controller, falling back
-                    // to index 0.
-                    PlayerIndex playerIndex = (PlayerIndex)((controller != null) ? (int)controller.PlayerIndex : 0);
+                    // to player one.
+                    PlayerIndex playerIndex = (controller != null) ? controller.PlayerIndex : PlayerIndex.One;
 
                     using (CExceptionHandler crashGame =
                         new CExceptionHandler(exception, playerIndex, "fonts\\Debug"))
