@@ -393,8 +393,7 @@ namespace Basket
         //---------------------------------------------------------------------
         protected override int OnLoopRewindingState(TTime elapsed)
         {
-            int nextState = base.OnLoopRewindingState(elapsed);
-            return nextState;
+            return base.OnLoopRewindingState(elapsed);
         }
 
         //---------------------------------------------------------------------

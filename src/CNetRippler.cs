@@ -123,9 +123,8 @@ namespace Basket
                     VertexPositionNormalTextureBump vertex = srcVertices[index];
 
                     // Compare distance between ball and vertex
-                    float dSquared = 1000.0f;
                     Vector3 direction = vertex.Position - nearestDirection;
-                    dSquared = direction.LengthSquared();
+                    float dSquared = direction.LengthSquared();
 
                     if( mNearestBallValid && dSquared < nearestRadiusSquared ){
                         // Displace vertex for the ball
