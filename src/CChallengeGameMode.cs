@@ -62,13 +62,13 @@ namespace Basket
 
 		protected override void OnOpen( object param )
 		{
-			COpenParams commandParms = param as COpenParams;
+			COpenParams openParams = param as COpenParams;
 
 			// Split screen ignores saved progress and starts from the first stage unless told
 			// otherwise.
 			if ( IsSplitScreen )
 			{
-				if ( commandParms == null || commandParms.SelectFirstMatch )
+				if ( openParams == null || openParams.SelectFirstMatch )
 				{
 					SelectMatch( 0 );
 				}
@@ -84,7 +84,7 @@ namespace Basket
 					profileData.MatchCount = MatchCount;
 				}
 
-				if ( commandParms != null && commandParms.SelectFirstMatch )
+				if ( openParams != null && openParams.SelectFirstMatch )
 				{// Start from the first stage
 					mUnlockedLevels = 1;
 					SelectMatch( 0 );

@@ -49,9 +49,9 @@ namespace Basket
         {
             // Deactivate Player2
             if( Engine.Input.API.ControllerManager.ActiveControllersCount > 1 ){
-                IController P2 = Engine.Input.API.ControllerManager.GetActiveController( 1 );
-                if( P2 != null ){
-                    Engine.Input.API.ControllerManager.EnableController( P2.Id, false );
+                IController player2 = Engine.Input.API.ControllerManager.GetActiveController( 1 );
+                if( player2 != null ){
+                    Engine.Input.API.ControllerManager.EnableController( player2.Id, false );
                 }
             }
             base.OnCancel( action, controllerId );

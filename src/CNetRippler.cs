@@ -113,7 +113,7 @@ namespace Basket
 
                 // Moves the ball into the mesh's space by subtracting the translation only;
                 // rotation and scale are ignored.
-                Vector3 nearestDirection = mNearestBallPosition - mMesh.Transform.Translation;
+                Vector3 localBallPosition = mNearestBallPosition - mMesh.Transform.Translation;
                 // The reach is 1.5 ball radii, e.g. radius 0.1 gives 0.15.
                 float nearestRadius = mNearestBallRadius * 1.5f;
                 float nearestRadiusSquared = nearestRadius * nearestRadius;
@@ -123,7 +123,7 @@ namespace Basket
                     VertexPositionNormalTextureBump vertex = srcVertices[index];
 
                     // Compare distance between ball and vertex
-                    Vector3 direction = vertex.Position - nearestDirection;
+                    Vector3 direction = vertex.Position - localBallPosition;
                     float dSquared = direction.LengthSquared();
 
                     if( mNearestBallValid && dSquared < nearestRadiusSquared ){

@@ -37,7 +37,7 @@ namespace Basket
 
         #endregion
 
-        #region CBasketballOptions Callback Methods
+        #region Spinner Callback Methods
 
         private void OnZoomChanged( CSpinner spinner, int spinnerValue )
         {
